@@ -73,6 +73,7 @@ namespace MelbeLio.MSN.ClientController
 
         public void startConversation(List<String> users)
         {
+            SwitchboardController.startConversation(users);
         }
 
         void received(String[] command)
@@ -129,6 +130,12 @@ namespace MelbeLio.MSN.ClientController
                         ContactAdded?.Invoke(command[3], false);
                     }
                     break;
+                case "XFR":
+                    SwitchboardController.transferred(command);
+                    break;
+                case "RNG":
+                    SwitchboardController.ringed(command);
+                    break;
             }
         }
 
@@ -164,6 +171,7 @@ namespace MelbeLio.MSN.ClientController
 
         void signedOut()
         {
+            SwitchboardController.closeAll();
             ContactsList.Contacts.Clear();
             ContactsList.Groups.Clear();
             changeLoginStatus(MSNEnumerations.LoginStatus.Offline);

@@ -1,6 +1,6 @@
 // A stand-in for the messaging service, not the service itself: one loopback listener plays both the
-// notification server and the switchboard server, speaking only the protocol lines of the README's
-// design, for the users of users.txt.
+// notification server and the switchboard server, speaking only the protocol lines that the client
+// library uses, for the users of users.txt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,15 +17,15 @@ namespace MSNStandIn
     /// </summary>
     public class MSNServer
     {
-        Dictionary<String, String[]> users = new Dictionary<String, String[]>();
+        Dictionary<String, String[]> users = new();
         /// <summary>
         /// The notification line of each signed-in user.
         /// </summary>
-        Dictionary<String, Client> notificationLines = new Dictionary<String, Client>();
+        Dictionary<String, Client> notificationLines = new();
         /// <summary>
         /// Each switchboard cookie gives the user it was made for and the session it opens.
         /// </summary>
-        Dictionary<String, (String email, List<Client> session)> cookies = new Dictionary<String, (String, List<Client>)>();
+        Dictionary<String, (String email, List<Client> session)> cookies = new();
         TcpListener listener;
 
         public MSNServer(int port)
@@ -65,7 +65,7 @@ namespace MSNStandIn
             lock (this)
             {
                 if (notificationLines.TryGetValue(email, out Client client))
-                    client.write(line, null);
+                    client.write(line);
             }
         }
 
@@ -110,41 +110,41 @@ namespace MSNStandIn
             switch (command[0])
             {
                 case "VER":
-                    client.write(reply + "MSNP7", null);
+                    client.write(reply + "MSNP7");
                     break;
                 case "USR" when command[2] == "MD5" && command[3] == "I":
                     client.email = command[4];
                     client.challenge = Random.Shared.NextInt64().ToString();
-                    client.write(reply + "MD5 S " + client.challenge, null);
+                    client.write(reply + "MD5 S " + client.challenge);
                     break;
                 case "USR" when command[2] == "MD5":
                     if (users.TryGetValue(client.email, out String[] user) && hash(client.challenge + user[1]) == command[4])
                     {
                         notificationLines[client.email] = client;
-                        client.write(reply + "OK " + client.email + " " + user[2], null);
+                        client.write(reply + "OK " + named(client.email));
                     }
                     else
                     {
-                        client.write("911 " + command[1], null);
+                        client.write("911 " + command[1]);
                     }
                     break;
                 case "SYN":
                     String[] groups = users[client.email][3].Split(',');
-                    client.write(reply + "1 " + (users[client.email].Length - 4) + " " + groups.Length, null);
+                    client.write(reply + "1 " + (users[client.email].Length - 4) + " " + groups.Length);
                     foreach (String group in groups)
-                        client.write("LSG " + group.Replace('=', ' '), null);
+                        client.write("LSG " + group.Replace('=', ' '));
                     for (int i = 4; i < users[client.email].Length; i++)
                     {
                         String[] contact = users[client.email][i].Split(':');
-                        client.write("LST " + contact[0] + " " + users[contact[0]][2] + (contact.Length > 1 ? " " + contact[1] : ""), null);
+                        client.write("LST " + named(contact[0]) + (contact.Length > 1 ? " " + contact[1] : ""));
                     }
                     break;
                 case "CHG":
                     client.status = command[2];
-                    client.write(reply + command[2], null);
+                    client.write(reply + command[2]);
                     break;
                 case "XFR":
-                    client.write(reply + "SB " + client.address + " CKI " + cookie(client.email, new List<Client>()), null);
+                    client.write(reply + "SB " + client.address + " CKI " + cookie(client.email, new List<Client>()));
                     break;
                 case "USR":
                 case "ANS":
@@ -153,28 +153,28 @@ namespace MSNStandIn
                     client.email = command[2];
                     client.session = invitation.session;
                     for (int i = 0; i < client.session.Count; i++)
-                        client.write("IRO " + command[1] + " " + (i + 1) + " " + client.session.Count + " " + client.session[i].email + " " + users[client.session[i].email][2], null);
-                    client.write(reply + "OK" + (command[0] == "USR" ? " " + client.email + " " + users[client.email][2] : ""), null);
+                        client.write("IRO " + command[1] + " " + (i + 1) + " " + client.session.Count + " " + named(client.session[i].email));
+                    client.write(reply + "OK" + (command[0] == "USR" ? " " + named(client.email) : ""));
                     foreach (Client member in client.session)
-                        member.write("JOI " + client.email + " " + users[client.email][2], null);
+                        member.write("JOI " + named(client.email));
                     client.session.Add(client);
                     break;
                 case "CAL":
                     if (notificationLines.TryGetValue(command[2], out Client callee) && callee.status != null && callee.status != "HDN")
                     {
-                        client.write(reply + "RINGING " + client.session.GetHashCode(), null);
-                        callee.write("RNG " + client.session.GetHashCode() + " " + client.address + " CKI " + cookie(command[2], client.session) + " " + client.email + " " + users[client.email][2], null);
+                        client.write(reply + "RINGING " + client.session.GetHashCode());
+                        callee.write("RNG " + client.session.GetHashCode() + " " + client.address + " CKI " + cookie(command[2], client.session) + " " + named(client.email));
                     }
                     else
                     {
-                        client.write("217 " + command[1], null);
+                        client.write("217 " + command[1]);
                     }
                     break;
                 case "MSG":
                     foreach (Client member in client.session)
                     {
                         if (member != client)
-                            member.write("MSG " + client.email + " " + users[client.email][2] + " " + payload.Length, payload);
+                            member.write("MSG " + named(client.email) + " " + payload.Length, payload);
                     }
                     break;
             }
@@ -187,8 +187,13 @@ namespace MSNStandIn
             if (client.session != null && client.session.Remove(client))
             {
                 foreach (Client member in client.session)
-                    member.write("BYE " + client.email, null);
+                    member.write("BYE " + client.email);
             }
+        }
+
+        String named(String email)
+        {
+            return email + " " + users[email][2];
         }
 
         String cookie(String email, List<Client> session)
@@ -239,7 +244,7 @@ namespace MSNStandIn
                 return Encoding.UTF8.GetBytes(payload.ToString());
             }
 
-            internal void write(String line, byte[] payload)
+            internal void write(String line, byte[] payload = null)
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(line + "\r\n");
                 try

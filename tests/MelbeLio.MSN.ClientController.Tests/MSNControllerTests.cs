@@ -10,8 +10,7 @@ namespace MelbeLio.MSN.ClientController.Tests
         [Fact]
         public void SignInListsGroupsThenContactsAndSignOutGoesOffline()
         {
-            SignedInUser alice = new SignedInUser("alice@example.com", "alice-pass");
-            alice.waitFor("status Online");
+            SignedInUser alice = SignedInUser.online("alice@example.com", "alice-pass");
 
             Assert.Equal(new[]
             {
@@ -59,8 +58,7 @@ namespace MelbeLio.MSN.ClientController.Tests
         [Fact]
         public void PushedListChangesRaiseTheTreesEvents()
         {
-            SignedInUser alice = new SignedInUser("alice@example.com", "alice-pass");
-            alice.waitFor("status Online");
+            SignedInUser alice = SignedInUser.online("alice@example.com", "alice-pass");
             alice.events.Clear();
 
             foreach (String line in new[] { "ADG 0 7 Work%20Mates", "ADD 0 FL dave@example.com Dave%20Brown 7", "ADD 0 FL carol@example.com Carol%20White 7",

@@ -19,6 +19,7 @@ namespace MelbeLio.MSN.ClientController.Tests
         internal static MSNServer Server;
         internal MSNController controller = new MSNController();
         internal List<String> events = new List<String>();
+        internal MSNSwitchboard switchboard;
 
         internal SignedInUser(String username, String password, MSNEnumerations.UserStatus status = MSNEnumerations.UserStatus.Online)
         {
@@ -34,7 +35,23 @@ namespace MelbeLio.MSN.ClientController.Tests
             controller.FriendlyNameChanged += new MSNEventDelegates.FriendlyNameChangedEventDelegate((username, name) => record("name " + username + " " + name));
             controller.GroupModified += new MSNEventDelegates.GroupModifiedEventDelegate((name, added) => record("group " + name + " " + added));
             controller.GroupMemberChanged += new MSNEventDelegates.GroupMemberChangedEventDelegate((username, name, added) => record("member " + username + " " + name + " " + added));
+            controller.SwitchboardController.SwitchboardCreated += new MSNEventDelegates.SwitchboardCreated(delegate(MSNSwitchboard created)
+            {
+                switchboard = created;
+                created.UserConnected += new MSNEventDelegates.SwitchboardUserConnected((username, joined) => record((joined ? "joined " : "left ") + username));
+                created.MessageRecieved += new MSNEventDelegates.MessageRecieved(message => record("received " + message.getMessageType() + " " + message.getUsername() + " " + message.getUserPayload()));
+                created.MessageSent += new MSNEventDelegates.MessageSent(message => record("sent " + message.getMessageType() + " " + message.getUserPayload()));
+                record("created");
+            });
+            controller.SwitchboardController.SwitchboardReCreated += new MSNEventDelegates.SwitchboardReCreated(reCreated => record("recreated " + (reCreated == switchboard)));
             controller.LoginStatus = MSNEnumerations.LoginStatus.Online;
+        }
+
+        internal static SignedInUser online(String username, String password, MSNEnumerations.UserStatus status = MSNEnumerations.UserStatus.Online)
+        {
+            SignedInUser user = new SignedInUser(username, password, status);
+            user.waitFor("status Online");
+            return user;
         }
 
         static SignedInUser()
