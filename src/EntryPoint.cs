@@ -20,6 +20,7 @@ namespace MSNClientDemonstration
             MainWindow mainWindow = new MainWindow(controller);
 
             Application app = new Application();
+            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             app.Run(mainWindow);
         }

@@ -116,9 +116,10 @@ namespace MSNClientDemonstration
                 {
 
 
-                    // The sender must already be in the contact list, or the dictionary lookup
-                    // throws.
-                    conversationHTML += HtmlEncode(controller.ContactsList.Contacts[message.getUsername()].FriendlyName) + " says: <font color=\"Gray\">" + HtmlEncode(message.getUserPayload()) + "</font><br />";
+                    // A sender who is not in the contact list is shown by e-mail.
+                    MSNContact contact;
+                    String name = controller.ContactsList.Contacts.TryGetValue(message.getUsername(), out contact) ? contact.FriendlyName : message.getUsername();
+                    conversationHTML += HtmlEncode(name) + " says: <font color=\"Gray\">" + HtmlEncode(message.getUserPayload()) + "</font><br />";
 
                     conversationFrame.DocumentText = conversationHTML;
 
@@ -133,12 +134,13 @@ namespace MSNClientDemonstration
         }
 
         /// <summary>
-        /// Closing is always cancelled so the window object survives and can be shown again when
-        /// its switchboard is re-created.
+        /// Closing is always cancelled and the window hidden, so the window object survives and can be
+        /// shown again when its switchboard is re-created.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
+            this.Hide();
         }
 
         private static String HtmlEncode(String text)
