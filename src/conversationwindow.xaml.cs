@@ -82,15 +82,13 @@ namespace MSNClientDemonstration
 
         private void switchboard_MessageSent(MSNUserMessage message)
         {
-            RefreshDelegate refreshDelegate = null;
-
             // Only outgoing text messages are shown; other message types are ignored.
             if (message.getMessageType() == MSNEnumerations.UserMessageType.OutgoingTextMessage)
             {
 
                 Console.WriteLine("MESSAGE>>> " + message.getUserPayload());
 
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (refreshDelegate ?? (refreshDelegate = (delegate()
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (RefreshDelegate)delegate()
                 {
 
 
@@ -100,19 +98,18 @@ namespace MSNClientDemonstration
 
                     conversationFrame.DocumentText = conversationHTML;
 
-                }))));
+                });
             }
         }
 
         private void switchboard_MessageRecieved(MSNUserMessage message)
         {
-            RefreshDelegate refreshDelegate = null;
             if (message.getMessageType() == MSNEnumerations.UserMessageType.TextMessage)
             {
 
                 Console.WriteLine("MESSAGE<<< " + message.getUserPayload());
 
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (refreshDelegate ?? (refreshDelegate = (delegate()
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (RefreshDelegate)delegate()
                 {
 
 
@@ -123,7 +120,7 @@ namespace MSNClientDemonstration
 
                     conversationFrame.DocumentText = conversationHTML;
 
-                }))));
+                });
             }
         }
 
